@@ -36,8 +36,15 @@ namespace AppTrace
             };
 
             // With UseShellExecute, Start can return null if no new process is created, and then
-            // reading Id throws.
+            // there is no process to trace.
             Process interactiveProcess = Process.Start(startInfo);
+            if (interactiveProcess == null)
+            {
+                Console.WriteLine("No new process was started for: " + programPath);
+                Environment.ExitCode = 1;
+
+                return;
+            }
             int pid = interactiveProcess.Id;
 
             Console.WriteLine("Started program with PID: " + pid);
