@@ -93,8 +93,7 @@ namespace AppTrace
                     {
                         if (windowTitles[pid] != sb.ToString())
                         {
-                            TimeSpan currentTime = stopwatch.Elapsed;
-                            Console.WriteLine(string.Format("Title changed at {0} (Elapsed time: {1}) - New Title: {2}", DateTime.Now, currentTime, sb));
+                            Console.WriteLine(string.Format("Title changed at {0} (Elapsed time: {1}) - New Title: {2}", DateTime.Now, stopwatch.Elapsed, sb));
                         }
                     }
 
