@@ -102,8 +102,6 @@ namespace AppTrace
                     break;
                 }
             }
-
-            return;
         }
     }
 }
